@@ -49,8 +49,13 @@ namespace IOCPSetupDLL.Tests
             return doc.Root.Elements("Launch.Addon").ToArray();
         }
 
-        static void AssertIocpEntry(XElement addon)
+        // The other add-on stays first and the second Launch.Addon is the full IOCP DLL entry.
+        static void AssertOtherThenIocp(XDocument file)
         {
+            XElement[] addons = Addons(file);
+            Assert.Equal(2, addons.Length);
+            Assert.Equal("Other Addon", addons[0].Element("Name").Value);
+            XElement addon = addons[1];
             Assert.Equal(new[] { "Name", "Disabled", "ManualLoad", "Path" }, addon.Elements().Select(e => e.Name.LocalName));
             Assert.Equal(new[] { "IOCP DLL", "False", "False", ".\\Modules\\iocp4fsx.dll" }, addon.Elements().Select(e => e.Value));
         }
@@ -60,10 +65,7 @@ namespace IOCPSetupDLL.Tests
         {
             var (output, file) = Run(DllXml(OtherAddon), "en_US.UTF-8");
             Assert.Contains("Config File saved.", output);
-            XElement[] addons = Addons(file);
-            Assert.Equal(2, addons.Length);
-            Assert.Equal("Other Addon", addons[0].Element("Name").Value);
-            AssertIocpEntry(addons[1]);
+            AssertOtherThenIocp(file);
         }
 
         [Fact]
@@ -71,10 +73,7 @@ namespace IOCPSetupDLL.Tests
         {
             var (output, file) = Run(DllXml(OtherAddon, "<Launch.Addon></Launch.Addon>"), "en_US.UTF-8");
             Assert.Contains("Previous uninstall detected.", output);
-            XElement[] addons = Addons(file);
-            Assert.Equal(2, addons.Length);
-            Assert.Equal("Other Addon", addons[0].Element("Name").Value);
-            AssertIocpEntry(addons[1]);
+            AssertOtherThenIocp(file);
         }
 
         [Fact]
@@ -110,7 +109,7 @@ namespace IOCPSetupDLL.Tests
             var (output, file) = Run(DllXml(OtherAddon), "es_ES.UTF-8");
             Assert.Contains("Idioma/Language: es", output);
             Assert.Contains("Fichero de Configuracion Grabado.", output);
-            AssertIocpEntry(Addons(file)[1]);
+            AssertOtherThenIocp(file);
         }
     }
 }
