@@ -26,8 +26,9 @@ namespace IOCPSetupDLL.Tests
                 : v.Major == 5 && v.Minor != 0 ? "C:\\Documents and settings\\fsx\\Application Data\\Microsoft\\FSX\\dll.xml"
                 : "dll.xml";
             string dir = Directory.CreateTempSubdirectory("iocpsetup").FullName;
+            string file = Path.Combine(dir, path);
             if (dllXml != null)
-                File.WriteAllText(Path.Combine(dir, path), dllXml);
+                File.WriteAllText(file, dllXml);
             var start = new ProcessStartInfo("mono") { WorkingDirectory = dir, RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "IOCPSetupDLL.exe"));
             foreach (string arg in args)
@@ -38,7 +39,6 @@ namespace IOCPSetupDLL.Tests
             using Process process = Process.Start(start);
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
-            string file = Path.Combine(dir, path);
             XDocument doc = File.Exists(file) ? XDocument.Parse(File.ReadAllText(file)) : null;
             Directory.Delete(dir, true);
             return (output, doc);
