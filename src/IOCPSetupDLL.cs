@@ -12,7 +12,7 @@ namespace IOCPSetupDLL
     {
         static void Main(string[] args)
         {
-            OperatingSystem s = Environment.OSVersion;
+            OperatingSystem operatingSystem = Environment.OSVersion;
             string fileXmlPath = "";
             string fileXmlPath2 = "";
             string xmlFile = "dll.xml";
@@ -33,7 +33,7 @@ namespace IOCPSetupDLL
                     uninstallExistingInstall = true;
             }
 
-            switch (s.Version.Major)
+            switch (operatingSystem.Version.Major)
             {
                 case 3:
                     if (systemLanguage == "es")
@@ -48,7 +48,7 @@ namespace IOCPSetupDLL
                         Console.WriteLine("Windows NT 4.0 - PLATFORM NOT SUPPORTED");
                     break;
                 case 5:
-                    if (s.Version.Minor == 0) 
+                    if (operatingSystem.Version.Minor == 0) 
                         {
                             if (systemLanguage == "es")
                                 Console.WriteLine("Windows 2000 - PLATAFORMA NO COMPATIBLE");
