@@ -140,23 +140,15 @@ namespace IOCPSetupDLL
                     continue;
                 }
 
-                XmlNode foundLaunchAddon;
-                String valueLaunchAddon;
-                
-                
-                    
-                            foundLaunchAddon = launchAddon.FirstChild;
-                            valueLaunchAddon = foundLaunchAddon.InnerText;
-                            if (valueLaunchAddon == "IOCP DLL")
-                            {
-                                iocp4fsxEntryExists = true;
-                                if (uninstallExistingInstall)
-                                {
-                                    Console.WriteLine("IOCP DLL encontrado/found, /u parameter present, uninstalling IOCP DLL");
-                                    launchAddon.RemoveAll();
-                                }
-                            }
-                        
+                if (launchAddon.FirstChild.InnerText == "IOCP DLL")
+                {
+                    iocp4fsxEntryExists = true;
+                    if (uninstallExistingInstall)
+                    {
+                        Console.WriteLine("IOCP DLL encontrado/found, /u parameter present, uninstalling IOCP DLL");
+                        launchAddon.RemoveAll();
+                    }
+                }
             }
             xmlDocument.Save(fileXmlPath + xmlFile);
             if ((!iocp4fsxEntryExists) && (!uninstallExistingInstall))
