@@ -195,10 +195,10 @@ namespace IOCPSetupDLL
 
 
                             launchAddonEntryExist = true;
-                            XmlElement enTag = xmlDocument.CreateElement("Name");
-                            XmlText enValue = xmlDocument.CreateTextNode("IOCP DLL");
-                            enTag.AppendChild(enValue);
-                            launchAddon.AppendChild(enTag);
+                            XmlElement enName = xmlDocument.CreateElement("Name");
+                            XmlText enValueName = xmlDocument.CreateTextNode("IOCP DLL");
+                            enName.AppendChild(enValueName);
+                            launchAddon.AppendChild(enName);
                             XmlElement enDisabled = xmlDocument.CreateElement("Disabled");
                             XmlText enValueDisabled = xmlDocument.CreateTextNode("False");
                             enDisabled.AppendChild(enValueDisabled);
