@@ -89,7 +89,7 @@ namespace IOCPSetupDLL
                     break;
             }
 
-            Console.WriteLine("Idioma/Language: " + systemLanguage + "");
+            Console.WriteLine("Idioma/Language: " + systemLanguage);
 
             if (File.Exists(fileXmlPath2 + xmlFile))
                 fileXmlPath = fileXmlPath2;
